@@ -331,7 +331,7 @@ namespace Fingerprint_Maintenance_Tool
                                 WriteLog("Backup Directory not found in settings.ini or the application file.  Setting backup folder to " + fingerprintBackupDir);
                                 if (FMTRunMode == "/INTERFACE")
                                 {
-                                    MessageBox.Show(string.Format(Fingerprint_Maintenance_Tool.Properties.Resources.msgFPDirectory, fingerprintBackupDir));
+                                    MessageBox.Show(string.Format(Fingerprint_Maintenance_Tool.Properties.Resources.msgBackupDir, fingerprintBackupDir));
                                 }
                             }
 
@@ -365,9 +365,7 @@ namespace Fingerprint_Maintenance_Tool
                                     WriteLog("SetupDCO path has no value so use default");
                                     WriteLog("Folder dco_ApplicationName =dco_" + AppName);
                                     WriteLog("StorageMode: " + EStorageMode.storeAsFSPath.ToString());
-                                    // This key uses a forward slash, unlike the backslash used in
-                                    // the other dco_ keys.
-                                    dcAppInfo.GetKeyValue("dco_" + AppName + "/setupdco", EStorageMode.storeAsFSPath, false, out DCOFilePath);
+                                    dcAppInfo.GetKeyValue("dco_" + AppName + "\\setupdco", EStorageMode.storeAsFSPath, false, out DCOFilePath);
                                     WriteLog("SetupDCO path =" + DCOFilePath);
                                 }
                                 catch

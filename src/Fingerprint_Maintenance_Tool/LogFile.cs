@@ -32,10 +32,10 @@ namespace Fingerprint_Maintenance_Tool
                     while (File.Exists(BackupFile))
                     {
                         Count++;
-                        // Drops the last four characters on the assumption that the name ends in
+                        // Drops the last three characters on the assumption that the name ends in
                         // ".log"; with a shorter name Substring throws and the method returns
                         // false.
-                        BackupFile = filename.Substring(0, filename.Length - 4) + "log." + Count.ToString() + ".bak";
+                        BackupFile = filename.Substring(0, filename.Length - 3) + "log." + Count.ToString() + ".bak";
                     }
                     File.Move(filename, BackupFile);
                 }
