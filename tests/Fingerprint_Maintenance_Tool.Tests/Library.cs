@@ -105,9 +105,12 @@ namespace Fingerprint_Maintenance_Tool.Tests
             return path;
         }
 
+        /// <summary>The setup DCO file as saved, without its layout.</summary>
         public string Dco()
         {
-            return File.ReadAllText(SetupDCO);
+            System.Xml.XmlDocument dco = new System.Xml.XmlDocument();
+            dco.Load(SetupDCO);
+            return dco.DocumentElement.OuterXml;
         }
 
         public SqliteConnection Open()
