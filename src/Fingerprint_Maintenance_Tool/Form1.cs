@@ -1066,7 +1066,7 @@ namespace Fingerprint_Maintenance_Tool
                             DateTime dtFPDateAdded = DateTime.Parse(sFPDateAdded);
                             lvi.SubItems.Add(dtFPDateAdded.ToShortDateString());
                             // Fractional days. It stays "0" when there is no date added, and that
-                            // suppresses the hits-per-month column below.
+                            // leaves the hits-per-month cell below empty.
                             sFPDaysSinceAdded = (DateTime.Now - dtFPDateAdded).TotalDays.ToString();
                         }
                         else
@@ -1088,8 +1088,7 @@ namespace Fingerprint_Maintenance_Tool
                             lvi.SubItems.Add("");
                         }
 
-                        // Without a date added, no hits-per-month cell is added, so the host name
-                        // lands in that column for this row.
+                        // Without a date added, the hits-per-month cell is left empty.
                         if (sFPDaysSinceAdded != "0")
                         {
                             // calculate the number of hits per month since added
@@ -1105,6 +1104,10 @@ namespace Fingerprint_Maintenance_Tool
                                 sRatioPerDay = sRatioPerDay.Substring(sRatioPerDay.Length - 8, 8);
                             }
                             lvi.SubItems.Add(sRatioPerDay);
+                        }
+                        else
+                        {
+                            lvi.SubItems.Add("");
                         }
 
                         //Now add the host name to listview
