@@ -84,6 +84,31 @@ namespace Fingerprint_Maintenance_Tool.Tests
             typeof(Form1).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Form, new object[] { Form, args });
         }
 
+        /// <summary>
+        /// Answers the dialogs that the next click opens, in turn: a text for an input box (null
+        /// cancels it), else the text of the message box button to press.
+        /// </summary>
+        public void Answer(params string[] answers)
+        {
+            Queue<string> queue = new Queue<string>(answers);
+            Timer timer = new Timer { Interval = 200 };
+            timer.Tick += (sender, args) =>
+            {
+                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(form => form != Form && form.Visible);
+                if (dialog == null) return;
+                if (queue.Count == 0) { timer.Stop(); return; }
+                string answer = queue.Dequeue();
+                TextBox input = dialog.Controls.OfType<TextBox>().FirstOrDefault();
+                if (input != null)
+                {
+                    input.Text = answer ?? "";
+                    answer = answer == null ? "Cancel" : "OK";
+                }
+                dialog.Controls.OfType<Button>().First(button => button.Text == answer).PerformClick();
+            };
+            timer.Start();
+        }
+
         public List<string[]> Rows()
         {
             return List.Items.Cast<ListViewItem>().Select(item => item.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text).ToArray()).ToList();
