@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
@@ -13,6 +14,10 @@ namespace Fingerprint_Maintenance_Tool.Tests
         {
             using (Library library = new Library())
             {
+                Directory.CreateDirectory(FmtBackup);
+                File.WriteAllText(Path.Combine(FmtBackup, "FMT.log"), "earlier log");
+                string[] backups = Directory.GetFiles(FmtBackup, "SetupDCO.Backup.*.xml");
+
                 library.Show();
 
                 Assert.Equal("provider=microsoft.ace.oledb.12.0;data source=" + library.Database.ToLower() + ";password=******", library.Control<Label>("lblFingerprintDatabase").Text);
@@ -21,7 +26,9 @@ namespace Fingerprint_Maintenance_Tool.Tests
                 Assert.Equal(library.SetupDCO, library.Control<Label>("lblSetupDCO").Text);
                 Assert.True(library.Control<Button>("btnFindFPXMLFiles").Enabled);
                 Assert.True(File.Exists(Path.Combine(FmtBackup, "FMT.log")));
-                Assert.True(File.Exists(Path.Combine(FmtBackup, "SetupDCO.Backup.1.xml")));
+                Assert.Contains(Directory.GetFiles(FmtBackup, "FMT.log.*.bak"), log => File.ReadAllText(log) == "earlier log");
+                string backup = Directory.GetFiles(FmtBackup, "SetupDCO.Backup.*.xml").Except(backups).Single();
+                Assert.Equal(File.ReadAllText(library.SetupDCO), File.ReadAllText(backup));
             }
         }
 
