@@ -15,7 +15,7 @@ namespace Fingerprint_Maintenance_Tool.Tests
             using (Library library = new Library())
             {
                 Directory.CreateDirectory(FmtBackup);
-                File.WriteAllText(Path.Combine(FmtBackup, "FMT.log"), "earlier log");
+                File.WriteAllText(Path.Combine(FmtBackup, "FMT.log"), "earlier log of " + library.Dir);
                 string[] backups = Directory.GetFiles(FmtBackup, "SetupDCO.Backup.*.xml");
 
                 library.Show();
@@ -26,7 +26,7 @@ namespace Fingerprint_Maintenance_Tool.Tests
                 Assert.Equal(library.SetupDCO, library.Control<Label>("lblSetupDCO").Text);
                 Assert.True(library.Control<Button>("btnFindFPXMLFiles").Enabled);
                 Assert.True(File.Exists(Path.Combine(FmtBackup, "FMT.log")));
-                Assert.Contains(Directory.GetFiles(FmtBackup, "FMT.log.*.bak"), log => File.ReadAllText(log) == "earlier log");
+                Assert.Contains(Directory.GetFiles(FmtBackup, "FMT.log.*.bak"), log => File.ReadAllText(log) == "earlier log of " + library.Dir);
                 string backup = Directory.GetFiles(FmtBackup, "SetupDCO.Backup.*.xml").Except(backups).Single();
                 Assert.Equal(File.ReadAllText(library.SetupDCO), File.ReadAllText(backup));
             }
