@@ -65,20 +65,35 @@ namespace Fingerprint_Maintenance_Tool.Tests
         }
 
         [Fact]
-        public void ConnectChecksTheConfigurationAgainAndCloseUnlocksTheSetupDCO()
+        public void ConnectChecksTheConfigurationAgain()
         {
             using (Library library = new Library())
             {
                 library.Show();
+                string settings = Path.Combine(library.Dir, "Settings.ini");
+                File.WriteAllText(settings, File.ReadAllText(settings).Replace("FindFPXMLfiles=true", "FindFPXMLfiles=false"));
+
                 library.Click("btnConnect");
 
                 Assert.False(library.Control<Button>("btnConnect").Enabled);
+                Assert.False(library.Control<Button>("btnFindFPXMLFiles").Enabled);
                 Assert.Equal(library.SetupDCO, library.Control<Label>("lblSetupDCO").Text);
+            }
+        }
+
+        [Fact]
+        public void ClosingTheWindowUnlocksTheSetupDCOAndClosesTheLog()
+        {
+            using (Library library = new Library())
+            {
+                library.Show();
                 Assert.True(File.Exists(library.SetupDCO + ".lock"));
 
                 library.Form.Close();
                 library.Form = null;
+
                 Assert.False(File.Exists(library.SetupDCO + ".lock"));
+                Assert.Equal("Method: Close.", File.ReadAllLines(Path.Combine(FmtBackup, "FMT.log")).Last());
             }
         }
     }
