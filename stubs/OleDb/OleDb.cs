@@ -42,15 +42,13 @@ namespace System.Data.OleDb
 
     public class OleDbParameter
     {
+        // OLE DB binds by position, so the name is not kept.
         public OleDbParameter(string name, object value)
         {
-            ParameterName = name;
             Value = value;
         }
 
-        public string ParameterName { get; set; }
-
-        public object Value { get; set; }
+        public object Value { get; private set; }
     }
 
     public class OleDbCommand
@@ -68,8 +66,6 @@ namespace System.Data.OleDb
 
         internal SqliteCommand ToSqlite()
         {
-            if (Connection == null || Connection.sqliteConnection == null)
-                throw new InvalidOperationException("The command has no open connection.");
             SqliteCommand command = new SqliteCommand(CommandText, Connection.sqliteConnection);
             foreach (OleDbParameter parameter in Parameters)
             {
