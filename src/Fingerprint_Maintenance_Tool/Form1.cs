@@ -1577,7 +1577,7 @@ namespace Fingerprint_Maintenance_Tool
             VarParm = sDoc.CreateElement("V");
             XMLAttrib = sDoc.CreateAttribute("n");
             XMLAttrib.Value = "HostID";
-            Text = sDoc.CreateTextNode(HostID);
+            Text = sDoc.CreateTextNode(RefID);
             VarParm.AppendChild(Text);
             VarParm.SetAttributeNode(XMLAttrib);
             varRoot = PageRoot.AppendChild(VarParm);

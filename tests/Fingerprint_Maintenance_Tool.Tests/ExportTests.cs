@@ -5,7 +5,7 @@ namespace Fingerprint_Maintenance_Tool.Tests
 {
     public class ExportTests
     {
-        private const string BuiltXml = "<S><P type=\"Invoice\"><V n=\"HostName\">Acme</V><V n=\"HostID\">3</V><F type=\"Name\"><V n=\"Position\">1,2,3,4</V></F><F type=\"Date\"><V n=\"Position\">5,6,7,8</V></F></P></S>";
+        private const string BuiltXml = "<S><P type=\"Invoice\"><V n=\"HostName\">Acme</V><V n=\"HostID\">R3</V><F type=\"Name\"><V n=\"Position\">1,2,3,4</V></F><F type=\"Date\"><V n=\"Position\">5,6,7,8</V></F></P></S>";
 
         private static Library LibraryWithTemplates()
         {
