@@ -142,6 +142,7 @@ namespace Fingerprint_Maintenance_Tool
                 if (!bError)
                 {
                     Application.Exit();
+                    return;
                 }
 
                 UpdateFMTInfo();
@@ -199,13 +200,12 @@ namespace Fingerprint_Maintenance_Tool
                         //We want to save the template.  Save it to the database, out in a file in specific spots and then save the SetupDCO.
                         string sNewFingerprintID = FMTContext.AddFPXMLtoDatabase(sCurFPId);
                         WriteLog("Using assigned FingerprintID: " + sNewFingerprintID);
-                        // "*" is the failure value from AddFPXMLtoDatabase. Returning here also
-                        // skips SaveDCOFile and the list refresh at the end of this method, for
-                        // this item and every later one.
+                        // "*" is the failure value from AddFPXMLtoDatabase. This item and every
+                        // later one are skipped; the DCO is still saved and the list refreshed.
                         if (sNewFingerprintID == "*")
                         {
                             WriteLog("ERROR:  Unsuccessful in adding the FPXML " + sCurFPId + " to Database");
-                            return;   //fail, can't add to the database
+                            break;   //fail, can't add to the database
                         }
 
                         //Delete the destination file if it exists, so that we can copy over the file in it's place.
@@ -1630,27 +1630,6 @@ namespace Fingerprint_Maintenance_Tool
                 }
             }//end node 
 
-            // Now remove the old F nodes with Pos TemplateID if requested
-            try
-            {
-                // Positions are removed from the DCO and saved only when the caller asks for it.
-                // Any failure here is swallowed, and the file is still written.
-                if (bDelteDCOPos)
-                {
-                    foreach (KeyValuePair<string, string> element in dictDeleteVarDCO)
-                    {
-                        // Remove the F node with current elements key and value (Pos ID and TemplateID)
-                        string strXPathString = "//F[@type='" + element.Key + "']/V[@n='" + element.Value + "']";
-                        FMTContext.DeleteVariableFromDCO(element.Key, element.Value);
-                    }
-                    FMTContext.SaveDCOFile();
-                }
-            }
-            catch
-            {
-            }
-
-
             // remove the file if it already exists
             ExportFPXMLName = DCFilter.DCFilter.CleanPathNL(ExportFPXMLName);
             // The existing file is deleted before saving, so the new document replaces it.
@@ -1682,6 +1661,32 @@ namespace Fingerprint_Maintenance_Tool
                     }
                     WriteLog("ERROR: Could not save file " + ExportFPXMLName + ". Exception: " + err.ToString());
                 }
+                return;
+            }
+
+            // Now remove the old F nodes with Pos TemplateID if requested
+            try
+            {
+                // Positions are removed from the DCO and saved only when the caller asks for it,
+                // and only once the file is written. A failure here is reported.
+                if (bDelteDCOPos)
+                {
+                    foreach (KeyValuePair<string, string> element in dictDeleteVarDCO)
+                    {
+                        // Remove the F node with current elements key and value (Pos ID and TemplateID)
+                        string strXPathString = "//F[@type='" + element.Key + "']/V[@n='" + element.Value + "']";
+                        FMTContext.DeleteVariableFromDCO(element.Key, element.Value);
+                    }
+                    FMTContext.SaveDCOFile();
+                }
+            }
+            catch (Exception err)
+            {
+                if (lblMode.Text == "/INTERFACE")
+                {
+                    MessageBox.Show(String.Format(Fingerprint_Maintenance_Tool.Properties.Resources.msgFileSaveErrorDetail, lblSetupDCO.Text, err.ToString()));
+                }
+                WriteLog("ERROR: Could not save file " + lblSetupDCO.Text + ". Exception: " + err.ToString());
             }
         }
         
@@ -1735,13 +1740,25 @@ namespace Fingerprint_Maintenance_Tool
                     }
                     else
                     {
-                        CreateFPXMLforExport(sTemplateID, sFPXMLName, true);
+                        try
+                        {
+                            CreateFPXMLforExport(sTemplateID, sFPXMLName, true);
+                        }
+                        catch (Exception err)
+                        {
+                            if (lblMode.Text == "/INTERFACE")
+                            {
+                                MessageBox.Show(String.Format(Fingerprint_Maintenance_Tool.Properties.Resources.msgFileSaveErrorDetail, sFPXMLName, err.ToString()));
+                            }
+                            WriteLog("ERROR: Could not create " + sFPXMLName + ". Exception: " + err.ToString());
+                        }
                     }
                 }
 
                 try
                 {
-                    WriteLog("DCO has been saved.");
+                    if (FMTContext.SaveDCOFile())
+                        WriteLog("DCO has been saved.");
                 }
                 catch (Exception err)
                 {

@@ -67,5 +67,26 @@ namespace Fingerprint_Maintenance_Tool.Tests
                 Assert.Equal("<S><F type=\"Name\"><V n=\"Pos4\">9,9,9,9</V></F><F type=\"Date\"></F></S>", library.Dco());
             }
         }
+
+        [Fact]
+        public void DCOToFPXMLKeepsThePositionsOfAnXmlThatCannotBeWrittenAndGoesOnPastATemplateWithoutAHost()
+        {
+            using (Library library = new Library())
+            {
+                library.Template(3, "Acme");
+                library.Template(5, "Globex");
+                library.Sql("DELETE FROM Host WHERE hs_HostID = 5");
+                library.Template(6, "Initech");
+                Directory.CreateDirectory(Path.Combine(library.Fingerprints, "3.xml"));
+                File.WriteAllText(library.SetupDCO, "<S><F type=\"Name\"><V n=\"Pos3\">1,2,3,4</V><V n=\"Pos6\">6,6,6,6</V></F></S>");
+                library.Show();
+
+                library.Answer("Yes", "OK", "OK");
+                library.Click("btnDCOToFPXML");
+
+                Assert.Equal("<S><F type=\"Name\"><V n=\"Pos3\">1,2,3,4</V></F></S>", library.Dco());
+                Assert.True(File.Exists(Path.Combine(library.Fingerprints, "6.xml")));
+            }
+        }
     }
 }

@@ -99,6 +99,26 @@ namespace Fingerprint_Maintenance_Tool.Tests
         }
 
         [Fact]
+        public void AddSelectedSavesTheSetupDCOOfTheFilesAddedBeforeTheDatabaseRefusesOne()
+        {
+            using (Library library = new Library())
+            {
+                library.Sql("CREATE TRIGGER Refuse BEFORE INSERT ON Template BEGIN SELECT RAISE(ABORT, 'refused'); END");
+                library.Fingerprint("12", "Invoice", "Acme", "1001", "Name", "1,2,3,4");
+                library.Fingerprint("AB7", "Receipt", "Globex", "2002", "Date", "5,6,7,8");
+                library.Show();
+                library.Click("btnFindFPXMLFiles");
+                library.Raise("lvDisplay_ColumnClick", new ColumnClickEventArgs(0));
+                library.Click("btnSelectAll");
+
+                library.Click("btnAddSelected");
+
+                Assert.Contains("<V n=\"Pos12\">1,2,3,4</V>", library.Dco());
+                Assert.Equal(new[] { "AB7.xml" }, library.Rows().Select(row => row[0]));
+            }
+        }
+
+        [Fact]
         public void SweepImportsEveryFileWithoutAWindowAndExits()
         {
             using (Library library = new Library())
