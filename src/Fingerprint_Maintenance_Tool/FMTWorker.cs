@@ -159,10 +159,9 @@ namespace Fingerprint_Maintenance_Tool
                 // Sets the UI culture to match the formatting culture, so resource messages appear
                 // in the same language as the number and date formats.
                 Thread.CurrentThread.CurrentUICulture = Thread.CurrentThread.CurrentCulture;
-                // CodeBase is a URI, so GetDirectoryName returns something like
-                // "file:\C:\App\bin". Removing the first 6 characters strips "file:\" and leaves
+                // CodeBase is a URI, so its local path gives the folder of the exe, for example
                 // "C:\App\bin".
-                currentDirectory = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).Remove(0, 6);
+                currentDirectory = System.IO.Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
 
                 Guid g;
                 DirectAppList dcAppList;
@@ -203,7 +202,7 @@ namespace Fingerprint_Maintenance_Tool
                 // the catch leaves sSettingsINI empty.
                 if (string.IsNullOrEmpty(sSettingsINI))
                 {
-                    sSettingsINI = @"\\" + currentDirectory + "\\Settings.ini";
+                    sSettingsINI = currentDirectory + "\\Settings.ini";
                     WriteLog("SettingsINI is null so Settings ini file path set to : " + sSettingsINI);
                 }
 

@@ -212,8 +212,8 @@ namespace Fingerprint_Maintenance_Tool
                 }
 
                 int repeatCount = 0;
-                // A found host ends the loop through nResultHost; repeatCount only rises on that
-                // path.
+                // A found host ends the loop through nResultHost; repeatCount ends it after five
+                // passes.
                 while ((nResultHost == "") && repeatCount < 5)
                 {
                     oCmd.Parameters.Clear();
@@ -283,8 +283,8 @@ namespace Fingerprint_Maintenance_Tool
                     else
                     {
                         nResultHost = hTab.Rows[0]["hs_HostID"].ToString();
-                        repeatCount++;
                     }
+                    repeatCount++;
                 }
                 oCmd = null;
                 return nResultPage + "," + nResultHost;

@@ -120,10 +120,12 @@ namespace Fingerprint_Maintenance_Tool
         protected override void OnPaint(PaintEventArgs e)
         {
             // Stretches the bitmap over the whole client area, whatever the form size.
-            Bitmap newBitmap = Fingerprint_Maintenance_Tool.Properties.Resources.IDTC;
-            e.Graphics.DrawImage(newBitmap, this.ClientRectangle,
-              new Rectangle(0, 0, newBitmap.Width, newBitmap.Height),
-              GraphicsUnit.Pixel);
+            using (Bitmap newBitmap = Fingerprint_Maintenance_Tool.Properties.Resources.IDTC)
+            {
+                e.Graphics.DrawImage(newBitmap, this.ClientRectangle,
+                  new Rectangle(0, 0, newBitmap.Width, newBitmap.Height),
+                  GraphicsUnit.Pixel);
+            }
         }
 
 		/// <summary>

@@ -25,7 +25,7 @@ namespace Fingerprint_Maintenance_Tool
             {
                 // The first argument, upper-cased, picks the run type; other arguments are
                 // ignored.
-                RunType = args[0].ToUpper();
+                RunType = args[0].ToUpperInvariant();
             }
 
             // create FMT context

@@ -14,8 +14,14 @@ namespace Fingerprint_Maintenance_Tool
         {
             if (inputStr == null) return inputStr;
 
-            // One pass only, so a sequence rebuilt by the removal stays in the result.
-            return inputStr.Replace(@"..\", "").Replace("../", "");
+            // Repeated until nothing changes, so a sequence rebuilt by a removal is removed too.
+            string previousStr;
+            do
+            {
+                previousStr = inputStr;
+                inputStr = inputStr.Replace(@"..\", "").Replace("../", "");
+            } while (inputStr != previousStr);
+            return inputStr;
         }
     }
 }
