@@ -1008,12 +1008,12 @@ namespace Fingerprint_Maintenance_Tool
                 }
 
                 // add the header column  with the max length
-                int HeaderWidth0 = Math.Max(Fingerprint_Maintenance_Tool.Properties.Resources.infoFingerprint.Length * 9, 80);
-                int HeaderWidth1 = Math.Max(Fingerprint_Maintenance_Tool.Properties.Resources.infoDateAdded.Length * 9, 100);
-                int HeaderWidth2 = Math.Max(Fingerprint_Maintenance_Tool.Properties.Resources.infoTotalHits.Length * 9, 80);
-                int HeaderWidth3 = Math.Max(Fingerprint_Maintenance_Tool.Properties.Resources.infoLastHit.Length * 9, 100);
-                int HeaderWidth4 = Math.Max(Fingerprint_Maintenance_Tool.Properties.Resources.infoHitsMonth.Length * 9, 80);
-                int HeaderWidth5 = Math.Max(Fingerprint_Maintenance_Tool.Properties.Resources.infoHostName.Length * 9, 330);
+                int HeaderWidth0 = Math.Max(Fingerprint_Maintenance_Tool.Properties.Resources.infoFingerprint.Length * avePixChar, 80);
+                int HeaderWidth1 = Math.Max(Fingerprint_Maintenance_Tool.Properties.Resources.infoDateAdded.Length * avePixChar, 100);
+                int HeaderWidth2 = Math.Max(Fingerprint_Maintenance_Tool.Properties.Resources.infoTotalHits.Length * avePixChar, 80);
+                int HeaderWidth3 = Math.Max(Fingerprint_Maintenance_Tool.Properties.Resources.infoLastHit.Length * avePixChar, 100);
+                int HeaderWidth4 = Math.Max(Fingerprint_Maintenance_Tool.Properties.Resources.infoHitsMonth.Length * avePixChar, 80);
+                int HeaderWidth5 = Math.Max(Fingerprint_Maintenance_Tool.Properties.Resources.infoHostName.Length * avePixChar, 330);
 
 
                 lvDisplay.Columns.Add(Fingerprint_Maintenance_Tool.Properties.Resources.infoFingerprint, HeaderWidth0, HorizontalAlignment.Left);
