@@ -152,7 +152,6 @@ namespace Fingerprint_Maintenance_Tool
         public bool FindProblems(string FMTRunMode)
         {
             bool AppExit = false;
-            string NoDBConnection = "";
 
             try
             {

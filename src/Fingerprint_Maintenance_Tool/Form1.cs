@@ -188,7 +188,7 @@ namespace Fingerprint_Maintenance_Tool
                         // A purely numeric name counts as a template that already belongs to this
                         // library. Any name int.Parse rejects, such as one with a letter prefix,
                         // goes through the import branch in the catch block below.
-                        int number1 = int.Parse(sCurFPId);
+                        int.Parse(sCurFPId);
                         WriteLog("Local Fingerprint Detected:" + sCurFPId);
                     }
                     catch
@@ -963,7 +963,6 @@ namespace Fingerprint_Maintenance_Tool
 
                 FingerprintDatabase db = new FingerprintDatabase(LogFile.LogFileWriter);
 
-                var dllPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).Remove(0, 6);
                 IniFile iniFile = new IniFile(FMTContext.GetINIPath());
 
                 //  run sql command and save results to docu
@@ -1674,7 +1673,6 @@ namespace Fingerprint_Maintenance_Tool
                     foreach (KeyValuePair<string, string> element in dictDeleteVarDCO)
                     {
                         // Remove the F node with current elements key and value (Pos ID and TemplateID)
-                        string strXPathString = "//F[@type='" + element.Key + "']/V[@n='" + element.Value + "']";
                         FMTContext.DeleteVariableFromDCO(element.Key, element.Value);
                     }
                     FMTContext.SaveDCOFile();

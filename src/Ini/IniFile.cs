@@ -34,7 +34,7 @@ namespace Ini
             StringBuilder value = new StringBuilder(255);
             // A missing section, key or file returns the empty default, not null, so callers can
             // call ToLower on the result without a null check.
-            int length = GetPrivateProfileString(Section, Key, "", value, 255, path);
+            GetPrivateProfileString(Section, Key, "", value, 255, path);
             return value.ToString();
         }
     }
