@@ -399,10 +399,10 @@ namespace Fingerprint_Maintenance_Tool
                     newPath = newPath.Replace("\\", "\\\\");
                 }
                 DirectoryInfo dir = new DirectoryInfo(newPath);
-                FileInfo[] TxtFile = dir.GetFiles("*.xml");
+                FileInfo[] XMLFiles = dir.GetFiles("*.xml");
 
 
-                foreach (FileInfo file in TxtFile)
+                foreach (FileInfo file in XMLFiles)
                 {
                     ListViewItem lvi;
 
@@ -638,20 +638,16 @@ namespace Fingerprint_Maintenance_Tool
                 }//end node 
 
                 DataTable dTable = FPList.Tables[0];
-                // alPositions is the same list object as alFPIDList. The removals below therefore
-                // change both, and alPositions ends up holding only DCO ids without a database
-                // row.
-                ArrayList alPositions = alFPIDList;
 
                 for (int i = 0; i < dTable.Rows.Count; i++)
                 {
                     // iterate over the values returned for the current reader
                     DataRow row1 = dTable.Rows[i];
-                    string hostID = row1["tp_TemplateID"].ToString();
+                    string templateID = row1["tp_TemplateID"].ToString();
 
-                    if (alFPIDList.Contains(hostID))
+                    if (alFPIDList.Contains(templateID))
                     {
-                        alFPIDList.Remove(hostID);
+                        alFPIDList.Remove(templateID);
                         
                     }
                 }
@@ -666,8 +662,9 @@ namespace Fingerprint_Maintenance_Tool
                 for (int i = 0; i < lvDisplay.Items.Count; i++)
                 {
                     // Rows already listed for a file or database problem get their SetupDCO column
-                    // here and are not added a second time.
-                    if (alPositions.Contains(lvDisplay.Items[i].Text))
+                    // here and are not added a second time. alFPIDList now holds only DCO ids
+                    // without a database row.
+                    if (alFPIDList.Contains(lvDisplay.Items[i].Text))
                     {
                         lvDisplay.Items[i].SubItems.Add("");
                         alFPIDList.Remove(lvDisplay.Items[i].Text);
@@ -861,28 +858,27 @@ namespace Fingerprint_Maintenance_Tool
                     newPath = newPath.Replace("\\", "\\\\");
                 }
                 DirectoryInfo dir = new DirectoryInfo(newPath);
-                FileInfo[] TxtFile = dir.GetFiles("*.tif");
+                FileInfo[] TIFFiles = dir.GetFiles("*.tif");
 
 
-                foreach (FileInfo file in TxtFile)
+                foreach (FileInfo file in TIFFiles)
                 {
                     string FileToCheck = lblFingerprintDirectory.Text + "\\" + file.Name;
                     lblStatus.Text = String.Format(Fingerprint_Maintenance_Tool.Properties.Resources.statusTestingFile, FileToCheck);
 
-                    bool bAddToListView = false;
+                    bool bInDatabase = false;
 
                     foreach (DataRow row1 in FPList.Tables[0].Rows)
                     {
                         // Paths are compared whole and case-insensitively. A match means the file
-                        // has a database row, so despite its name bAddToListView = true keeps the
-                        // file off the list.
+                        // has a database row, which keeps the file off the list.
                         if ((lblFingerprintDirectory.Text.ToUpper() + "\\" + file.Name.ToUpper()) == row1["tp_ImagePath"].ToString().ToUpper())
                         {
-                            bAddToListView = true;
+                            bInDatabase = true;
                             break;
                         }
                     }
-                    if (!bAddToListView)
+                    if (!bInDatabase)
                     {
                         lvi = new ListViewItem();
                         // Strips ".tif", so the row text is the template id used by the later
