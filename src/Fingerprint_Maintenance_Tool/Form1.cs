@@ -1352,8 +1352,8 @@ namespace Fingerprint_Maintenance_Tool
                 lblStatus.Text = Fingerprint_Maintenance_Tool.Properties.Resources.statusExportingWait;
 
                 string fingerprintID;
-                string SourceFile;
-                string DestinationFile;
+                string ExportTIFFile;
+                string ExportCCOFile;
                 string ExportXMLFile;
                 string BackupFile;
                 int notFound = 0;
@@ -1372,34 +1372,34 @@ namespace Fingerprint_Maintenance_Tool
                     {
                         // Export names put the prefix before the id. For example, prefix "AB" and
                         // id "123" give "AB123.tif", ".cco" and ".xml" in the export folder.
-                        SourceFile = Utility.SafeString(lblFingerprintDirectory.Text + "\\" + "Fingerprint Export\\" + strExportID + fingerprintID + ".tif");
-                        DestinationFile = Utility.SafeString(lblFingerprintDirectory.Text + "\\" + "Fingerprint Export\\" + strExportID + fingerprintID + ".cco");
+                        ExportTIFFile = Utility.SafeString(lblFingerprintDirectory.Text + "\\" + "Fingerprint Export\\" + strExportID + fingerprintID + ".tif");
+                        ExportCCOFile = Utility.SafeString(lblFingerprintDirectory.Text + "\\" + "Fingerprint Export\\" + strExportID + fingerprintID + ".cco");
                         ExportXMLFile = Utility.SafeString(lblFingerprintDirectory.Text + "\\" + "Fingerprint Export\\" + strExportID + fingerprintID + ".xml");
 
                         lblStatus.Text = String.Format(Fingerprint_Maintenance_Tool.Properties.Resources.statusExportingFingerprint, fingerprintID);
 
-                        WriteLog("Attempting to export: " + SourceFile);
+                        WriteLog("Attempting to export: " + ExportTIFFile);
 
                         // Make sure we are not overwriting an existing tif and make a backup if needed
-                        if (File.Exists(SourceFile))
+                        if (File.Exists(ExportTIFFile))
                         {
                             // An earlier export is copied aside before being overwritten. The
                             // suffix is built from the current candidate, so suffixes stack:
                             // AB123.1.tif, then AB123.1.2.tif.
-                            BackupFile = SourceFile;
+                            BackupFile = ExportTIFFile;
                             j = 1;
                             while (File.Exists(BackupFile))
                             {
                                 BackupFile = BackupFile.Substring(0, BackupFile.Length - 4) + "." + j.ToString() + BackupFile.Substring(BackupFile.Length - 4, 4);
                                 j++;
                             }
-                            File.Copy(SourceFile, BackupFile);
+                            File.Copy(ExportTIFFile, BackupFile);
                         }
 
                         if (File.Exists(lblFingerprintDirectory.Text + "\\" + fingerprintID + ".tif"))
                         {
-                            File.Copy(lblFingerprintDirectory.Text + "\\" + fingerprintID + ".tif", SourceFile, true);
-                            WriteLog("Exported: " + SourceFile);
+                            File.Copy(lblFingerprintDirectory.Text + "\\" + fingerprintID + ".tif", ExportTIFFile, true);
+                            WriteLog("Exported: " + ExportTIFFile);
                         }
                         else
                         {
@@ -1411,24 +1411,24 @@ namespace Fingerprint_Maintenance_Tool
 
 
 
-                        WriteLog("Attempting to export: " + DestinationFile);
+                        WriteLog("Attempting to export: " + ExportCCOFile);
                         // Make sure we are not overwriting an existing cco and make a backup if needed
-                        if (File.Exists(DestinationFile))
+                        if (File.Exists(ExportCCOFile))
                         {
-                            BackupFile = DestinationFile;
+                            BackupFile = ExportCCOFile;
                             j = 1;
                             while (File.Exists(BackupFile))
                             {
                                 BackupFile = BackupFile.Substring(0, BackupFile.Length - 4) + "." + j.ToString() + BackupFile.Substring(BackupFile.Length - 4, 4);
                                 j++;
                             }
-                            File.Copy(DestinationFile, BackupFile);
+                            File.Copy(ExportCCOFile, BackupFile);
                         }
 
                         if (File.Exists(lblFingerprintDirectory.Text + "\\" + fingerprintID + ".cco"))
                         {
-                            File.Copy(lblFingerprintDirectory.Text + "\\" + fingerprintID + ".cco", DestinationFile, true);
-                            WriteLog("Exported: " + DestinationFile);
+                            File.Copy(lblFingerprintDirectory.Text + "\\" + fingerprintID + ".cco", ExportCCOFile, true);
+                            WriteLog("Exported: " + ExportCCOFile);
                         }
                         else
                         {
