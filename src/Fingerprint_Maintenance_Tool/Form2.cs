@@ -143,12 +143,12 @@ namespace Fingerprint_Maintenance_Tool
 			{
 				DateTime endTime = System.DateTime.Now;
 				TimeSpan mytimespan = endTime - startTime;
-				// Despite its name this holds seconds and is multiplied by 1000 below. A 2.4 s
-				// check truncates to 2, so 5 - 2 = 3 and the thread sleeps 3000 ms.
-				int sleepMilliseconds = minSecondsToDisplaySplash - (int)mytimespan.TotalSeconds;
-				if (sleepMilliseconds > 0)
+				// Whole seconds, multiplied by 1000 below. A 2.4 s check truncates to 2, so
+				// 5 - 2 = 3 and the thread sleeps 3000 ms.
+				int sleepSeconds = minSecondsToDisplaySplash - (int)mytimespan.TotalSeconds;
+				if (sleepSeconds > 0)
 				{
-					System.Threading.Thread.Sleep(sleepMilliseconds * 1000);
+					System.Threading.Thread.Sleep(sleepSeconds * 1000);
 				}
 			}
 		}
