@@ -21,7 +21,7 @@ namespace Fingerprint_Maintenance_Tool
 
         ArrayList alDCOList = null;
         FMTWorker FMTContext = null;
-        XmlDocument sno = null;
+        XmlDocument setupDCODoc = null;
 
       private ListViewColumnSorter lvwColumnSorter = null;
 
@@ -413,11 +413,11 @@ namespace Fingerprint_Maintenance_Tool
 
 
                     //Load each .xml file into memory so we can use it's parameters
-                    XmlDocument sno = new XmlDocument();
-                    sno.Load(lblFingerprintDirectory.Text + "\\" + file.Name);
+                    XmlDocument fpxmlDoc = new XmlDocument();
+                    fpxmlDoc.Load(lblFingerprintDirectory.Text + "\\" + file.Name);
                     // Only V elements are searched. GetXMLInnerTextbyAttribute matches on each
                     // element's first attribute.
-                    XmlNodeList FPNode = sno.GetElementsByTagName("V");
+                    XmlNodeList FPNode = fpxmlDoc.GetElementsByTagName("V");
 
                     sReader = GetXMLInnerTextbyAttribute(FPNode, "HostID");
                     lvi.SubItems.Add(sReader);
@@ -597,9 +597,9 @@ namespace Fingerprint_Maintenance_Tool
             try
             {
                 // make a set of all SetupDCO nodes
-                XmlDocument sno = new XmlDocument();
-                sno.LoadXml(FMTContext.GetDCOAsXML());
-                XmlNodeList SetupNode = sno.GetElementsByTagName("V");
+                XmlDocument setupDCODoc = new XmlDocument();
+                setupDCODoc.LoadXml(FMTContext.GetDCOAsXML());
+                XmlNodeList SetupNode = setupDCODoc.GetElementsByTagName("V");
                 ArrayList alFPIDList = new ArrayList();
 
                 WriteLog("Building Template Collection");
@@ -1358,10 +1358,10 @@ namespace Fingerprint_Maintenance_Tool
                 string BackupFile;
                 int notFound = 0;
                 int j;
-                // The SetupDCO is loaded into the sno field here because CreateFPXMLforExport
-                // reads it from there.
-                sno = new XmlDocument();
-                sno.LoadXml(FMTContext.GetDCOAsXML());
+                // The SetupDCO is loaded into the setupDCODoc field here because
+                // CreateFPXMLforExport reads it from there.
+                setupDCODoc = new XmlDocument();
+                setupDCODoc.LoadXml(FMTContext.GetDCOAsXML());
 
                 for (int i = 0; i < lvDisplay.SelectedItems.Count; i++)
                 {
@@ -1476,7 +1476,7 @@ namespace Fingerprint_Maintenance_Tool
                         }
                     }
                 }
-                sno = null;
+                setupDCODoc = null;
 
                 if (notFound > 0)
                 {
@@ -1496,8 +1496,8 @@ namespace Fingerprint_Maintenance_Tool
        
         /// <summary>
         /// Builds an .xml for TemplateID from its database host, its page type and its SetupDCO
-        /// "Pos" entries. It reads the SetupDCO from the sno field, which the caller must load
-        /// first. Rows[0] throws if the template or its host has no database row.
+        /// "Pos" entries. It reads the SetupDCO from the setupDCODoc field, which the caller must
+        /// load first. Rows[0] throws if the template or its host has no database row.
         /// </summary>
         public void CreateFPXMLforExport(string TemplateID, string ExportFPXMLName, bool bDelteDCOPos)
         {
@@ -1578,7 +1578,7 @@ namespace Fingerprint_Maintenance_Tool
             varRoot = PageRoot.AppendChild(VarParm);
 
 
-            XmlNodeList SetupNode = sno.GetElementsByTagName("V");
+            XmlNodeList SetupNode = setupDCODoc.GetElementsByTagName("V");
 
             WriteLog("Found: " + SetupNode.Count.ToString() + " V nodes");
 
@@ -1710,8 +1710,8 @@ namespace Fingerprint_Maintenance_Tool
                 DataSet FPList = db.GetDBList(sqlSelect);
 
                 //Open the SetupDCO.xml to find the vars
-                sno = new XmlDocument();
-                sno.LoadXml(FMTContext.GetDCOAsXML());
+                setupDCODoc = new XmlDocument();
+                setupDCODoc.LoadXml(FMTContext.GetDCOAsXML());
 
 
                 string sTemplateID;
@@ -1773,7 +1773,7 @@ namespace Fingerprint_Maintenance_Tool
                         WriteLog("ERROR: Could not save file " + lblSetupDCO.Text + ". Exception: " + err.ToString());
                     }
                 }
-                sno = null;
+                setupDCODoc = null;
                 lblStatus.Text = Fingerprint_Maintenance_Tool.Properties.Resources.statusDone;
             }
             catch
