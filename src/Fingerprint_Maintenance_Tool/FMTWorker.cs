@@ -73,7 +73,7 @@ namespace Fingerprint_Maintenance_Tool
             return fingerprintDir;
         }
 
-        public string GetFBBackupDirectory()
+        public string GetFPBackupDirectory()
         {
             return fingerprintBackupDir;
         }

@@ -120,7 +120,7 @@ namespace Fingerprint_Maintenance_Tool
             lblFingerprintDirectory.Text = Utility.SafeString(FMTContext.GetFPDirectory());
             lblFingerprintDirectory.ForeColor = System.Drawing.Color.Blue;
 
-            lblBackupDirectory.Text = FMTContext.GetFBBackupDirectory();
+            lblBackupDirectory.Text = FMTContext.GetFPBackupDirectory();
             lblBackupDirectory.ForeColor = System.Drawing.Color.Blue;
 
             lblSetupDCO.Text = FMTContext.GetSetupDCOPath();

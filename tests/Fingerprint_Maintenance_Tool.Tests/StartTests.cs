@@ -41,8 +41,8 @@ namespace Fingerprint_Maintenance_Tool.Tests
 
                 Assert.Equal("Data Source=fp.db", library.Worker.GetDBConnection());
                 Assert.Equal(library.Fingerprints, library.Worker.GetFPDirectory());
-                Assert.Equal(Path.Combine(library.Fingerprints, "Fingerprint Backup"), library.Worker.GetFBBackupDirectory());
-                Assert.True(Directory.Exists(library.Worker.GetFBBackupDirectory()));
+                Assert.Equal(Path.Combine(library.Fingerprints, "Fingerprint Backup"), library.Worker.GetFPBackupDirectory());
+                Assert.True(Directory.Exists(library.Worker.GetFPBackupDirectory()));
                 Assert.Equal(library.SetupDCO, library.Worker.GetSetupDCOPath());
             }
         }
